@@ -16,7 +16,7 @@ namespace CreateCertificate
             string subjectName = null;
             string password = null;
             List<string> hostNames = null;
-            ushort keySize = 1024;
+            ushort keySize = 2048;
             ushort lifeTimeInMonths = 120;
             ushort hashSize = 256;
             // The start time is the local clock at launch, so validity runs lifeTimeInMonths from

@@ -25,7 +25,7 @@ namespace CreateCertificate.Tests
         {
             var (output, error) = Run("-?");
             Assert.Equal("", output);
-            Assert.Contains("-subjectName[], -hostNames[], -keySize[1024], -validMonths[120], -hashSize[256]", error);
+            Assert.Contains("-subjectName[], -hostNames[], -keySize[2048], -validMonths[120], -hashSize[256]", error);
         }
 
         [Fact]
@@ -33,7 +33,7 @@ namespace CreateCertificate.Tests
         {
             string name = "Test " + Guid.NewGuid();
             var (output, error) = Run("-storePath", @"CurrentUser\My", "-applicationName", name, "-hostNames", "a, b",
-                "-keySize", "2048", "-validMonths", "7", "-hashSize", "384");
+                "-validMonths", "7", "-hashSize", "384");
             Assert.Equal("", error);
             Assert.Equal($"Successfully created certificate 'CN={name}'{Environment.NewLine}", output);
 
