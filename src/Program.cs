@@ -67,13 +67,11 @@ namespace CreateCertificate
                 }
 
                 // create the certificate.
-                string storeType = CertificateStoreType.X509Store;
-
                 // Only the "-?" help request and an unknown option stop before this call; any
                 // other run, including one with no arguments, creates a certificate from the
                 // defaults set above.
                 X509Certificate2 certificate = CertificateFactory.CreateCertificate(
-                    storeType,             // string certificateStoreType
+                    CertificateStoreType.X509Store, // string certificateStoreType
                     storePath,             // string certificateStorePath
                     password,
                     applicationUri,        // string applicationUri
